@@ -76,8 +76,8 @@ public class ShippingMethodRepository : IShippingMethodRepository
     }
 
     /// <summary>
-    /// Cached lookups key on id alone, while the loader also checks the application id; the first
-    /// caller to fill the key decides what later callers see.
+    /// Cached lookups key on the application id and the id, so one application's lookup never
+    /// decides what another sees.
     /// </summary>
     public virtual async Task<ShippingMethodEntity> FindAsync(Guid applicationId, Guid id, bool ignoreCache)
     {
@@ -86,7 +86,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
             return await FindWithoutCacheAsync(applicationId, id);
         }
 
-        var key = BuildCacheKey(id);
+        var key = BuildCacheKey(applicationId, id);
 
         // A missing row makes the loader return null, and that null is handed to the cache service
         // as the value.
@@ -173,7 +173,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
 
         foreach (var shippingMethod in updated)
         {
-            InvalidCache(shippingMethod.Id);
+            InvalidCache(applicationId, shippingMethod.Id);
         }
 
         return updated;
@@ -197,7 +197,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
         _dbContext.ShippingMethods.Update(shippingMethodEntity);
         await _dbContext.SaveChangesAsync();
 
-        InvalidCache(shippingMethodEntity.Id);
+        InvalidCache(applicationId, shippingMethodEntity.Id);
 
         return shippingMethodEntity;
     }
@@ -225,7 +225,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
         // Cache invalidation runs for every requested id, including ones that matched no row.
         foreach (var deletedId in deleteIds)
         {
-            InvalidCache(deletedId);
+            InvalidCache(applicationId, deletedId);
         }
 
         return shippingMethodEntitysToDelete;
@@ -279,9 +279,9 @@ public class ShippingMethodRepository : IShippingMethodRepository
     /// Removes the per-id entry and the prefix-wide master key together, so both are dropped after
     /// any write.
     /// </summary>
-    private void InvalidCache(Guid id)
+    private void InvalidCache(Guid applicationId, Guid id)
     {
-        var key = BuildCacheKey(id);
+        var key = BuildCacheKey(applicationId, id);
         var masterKey = BuildCacheMasterKey();
 
         _cacheService.Remove(key);
@@ -289,9 +289,9 @@ public class ShippingMethodRepository : IShippingMethodRepository
         _cacheService.Remove(masterKey);
     }
 
-    private string BuildCacheKey(Guid id)
+    private string BuildCacheKey(Guid applicationId, Guid id)
     {
-        return $"{CachePrefix}{id}";
+        return $"{CachePrefix}{applicationId}-{id}";
     }
 
     private string BuildCacheMasterKey()
