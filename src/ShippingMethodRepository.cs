@@ -237,13 +237,13 @@ public class ShippingMethodRepository : IShippingMethodRepository
     /// </summary>
     private IQueryable<ShippingMethodEntity> BuildQuery(Guid applicationId, ShippingMethodQueryModel queryModel)
     {
-        // The name filter has Vietnamese diacritics removed from the search text only; stored
-        // names are compared unchanged.
+        // A stored name matches when it contains the name filter as typed or with its Vietnamese
+        // diacritics removed; stored names are compared unchanged.
         var nameQuery = Framework.Common.Utils.RemoveVietnameseSign(queryModel.Name);
 
         var query = _dbContext.ShippingMethods.Where(x =>
             x.ApplicationId == applicationId &&
-            (string.IsNullOrWhiteSpace(nameQuery) || x.Name.Contains(nameQuery)) &&
+            (string.IsNullOrWhiteSpace(nameQuery) || x.Name.Contains(queryModel.Name!) || x.Name.Contains(nameQuery)) &&
             !x.IsDeleted);
 
         // Free-text search is case-insensitive on description, name and class name, but matches

@@ -114,7 +114,7 @@ public class ShippingMethodServiceTests : IDisposable
 
         Assert.Equal(new[] { "Giao hàng nhanh" }, await Names(new ShippingMethodQueryModel { Name = "Giao hàng nhanh" }));
         Assert.Equal(new[] { "Giao hang tiet kiem", "Giao hàng nhanh" },
-            (await Names(new ShippingMethodQueryModel { Name = "hàng" })).Order());
+            (await Names(new ShippingMethodQueryModel { Name = "hàng" })).Order(StringComparer.Ordinal));
         Assert.Equal(new[] { "Standard" }, await Names(new ShippingMethodQueryModel { Name = "Standard" }));
         Assert.Empty(await Names(new ShippingMethodQueryModel { Name = "Express" }));
         Assert.Equal(new[] { "Giao hàng nhanh" }, await Names(new ShippingMethodQueryModel { FullTextSearch = "NEXT" }));
