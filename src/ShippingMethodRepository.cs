@@ -173,7 +173,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
 
         foreach (var shippingMethod in updated)
         {
-            InvalidCache(applicationId, shippingMethod.Id);
+            InvalidateCache(applicationId, shippingMethod.Id);
         }
 
         return updated;
@@ -197,7 +197,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
         _dbContext.ShippingMethods.Update(shippingMethodEntity);
         await _dbContext.SaveChangesAsync();
 
-        InvalidCache(applicationId, shippingMethodEntity.Id);
+        InvalidateCache(applicationId, shippingMethodEntity.Id);
 
         return shippingMethodEntity;
     }
@@ -225,7 +225,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
         // Cache invalidation runs for every requested id, including ones that matched no row.
         foreach (var deletedId in deleteIds)
         {
-            InvalidCache(applicationId, deletedId);
+            InvalidateCache(applicationId, deletedId);
         }
 
         return shippingMethodEntitysToDelete;
@@ -279,7 +279,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
     /// Removes the per-id entry and the prefix-wide master key together, so both are dropped after
     /// any write.
     /// </summary>
-    private void InvalidCache(Guid applicationId, Guid id)
+    private void InvalidateCache(Guid applicationId, Guid id)
     {
         var key = BuildCacheKey(applicationId, id);
         var masterKey = BuildCacheMasterKey();
