@@ -209,10 +209,10 @@ public class ShippingMethodRepository : IShippingMethodRepository
     public virtual async Task<IEnumerable<ShippingMethodEntity>> DeleteAsync(Guid applicationId, Guid[] deleteIds,
         Guid actorId)
     {
-        var shippingMethodEntitysToDelete = _dbContext.ShippingMethods
+        var shippingMethodEntitiesToDelete = _dbContext.ShippingMethods
             .Where(rp => rp.ApplicationId == applicationId && deleteIds.Contains(rp.Id))
             .ToList();
-        foreach (var shippingMethodEntity in shippingMethodEntitysToDelete)
+        foreach (var shippingMethodEntity in shippingMethodEntitiesToDelete)
         {
             shippingMethodEntity.IsDeleted = true;
             shippingMethodEntity.LastModifiedByUserId = actorId;
@@ -228,7 +228,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
             InvalidateCache(applicationId, deletedId);
         }
 
-        return shippingMethodEntitysToDelete;
+        return shippingMethodEntitiesToDelete;
     }
 
     /// <summary>
@@ -301,11 +301,11 @@ public class ShippingMethodRepository : IShippingMethodRepository
         return $"{CachePrefix}*";
     }
 
-    private async Task<ShippingMethodEntity?> FindWithoutCacheAsync(Guid application, Guid id)
+    private async Task<ShippingMethodEntity?> FindWithoutCacheAsync(Guid applicationId, Guid id)
     {
         // No tracking, so the returned entity can sit in the cache without keeping a link to this
         // context.
         return await _dbContext.ShippingMethods.AsNoTracking()
-            .FirstOrDefaultAsync(x => x.ApplicationId == application && x.Id == id);
+            .FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
     }
 }
