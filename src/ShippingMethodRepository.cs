@@ -65,9 +65,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
     {
         var query = BuildQuery(applicationId, queryModel);
 
-        var listEntities = await query.ToListAsync();
-
-        return listEntities;
+        return await query.ToListAsync();
     }
 
     public virtual async Task<ShippingMethodEntity> FindAsync(Guid applicationId, Guid id)
@@ -90,10 +88,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
 
         // A missing row makes the loader return null, and that null is handed to the cache service
         // as the value.
-        var cacheEntity = await _cacheService.GetOrCreate(key,
-            async () => { return await FindWithoutCacheAsync(applicationId, id); });
-
-        return cacheEntity;
+        return await _cacheService.GetOrCreate(key, () => FindWithoutCacheAsync(applicationId, id));
     }
 
     public virtual async Task<ShippingMethodEntity> SaveAsync(Guid applicationId,
