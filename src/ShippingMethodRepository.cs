@@ -68,7 +68,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
         return await query.ToListAsync();
     }
 
-    public virtual async Task<ShippingMethodEntity> FindAsync(Guid applicationId, Guid id)
+    public virtual async Task<ShippingMethodEntity?> FindAsync(Guid applicationId, Guid id)
     {
         return await FindAsync(applicationId, id, false);
     }
@@ -77,7 +77,7 @@ public class ShippingMethodRepository : IShippingMethodRepository
     /// Cached lookups key on the application id and the id, so one application's lookup never
     /// decides what another sees.
     /// </summary>
-    public virtual async Task<ShippingMethodEntity> FindAsync(Guid applicationId, Guid id, bool ignoreCache)
+    public virtual async Task<ShippingMethodEntity?> FindAsync(Guid applicationId, Guid id, bool ignoreCache)
     {
         if (ignoreCache)
         {

@@ -31,7 +31,7 @@ public class ShippingMethodService : IShippingMethodService
         return _shippingMethodRepository.ListAllAsync(applicationId, queryModel);
     }
 
-    public Task<ShippingMethodEntity> FindAsync(Guid applicationId, Guid id)
+    public Task<ShippingMethodEntity?> FindAsync(Guid applicationId, Guid id)
     {
         return _shippingMethodRepository.FindAsync(applicationId, id);
     }
