@@ -1,7 +1,5 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using GALREVAN.Framework.Cache;
-using GALREVAN.ShipmentService.Business.Models;
 
 namespace GALREVAN.ShipmentService.Business;
 

@@ -2,9 +2,6 @@ using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
 using GALREVAN.ShipmentService.Business.Models;
 using GALREVAN.ShipmentService.Entities;
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
 
 namespace GALREVAN.ShipmentService.Business;
 
